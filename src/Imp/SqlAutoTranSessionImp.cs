@@ -565,6 +565,7 @@ namespace Ufida.T.EAP.Dal.Imp
             try
             {
                 command.CommandText = sqlString;
+                command.Parameters.Clear();
                 foreach (DbParameter p in ps)
                 {
                     command.Parameters.Add(p);
@@ -584,6 +585,7 @@ namespace Ufida.T.EAP.Dal.Imp
             try
             {
                 command.CommandText = sqlString;
+                command.Parameters.Clear();
                 SqlParameter SqlParameter = new SqlParameter("@"+blogField, SqlDbType.VarBinary, bytes.Length,
                     ParameterDirection.Input, false, 0, 0, null, DataRowVersion.Current, bytes);         
                 command.Parameters.Add(SqlParameter); 

@@ -958,6 +958,7 @@ namespace Ufida.T.EAP.Dal.Imp
             try
             {
                 command.CommandText = sqlString;
+                command.Parameters.Clear();
                 foreach (System.Data.Common.DbParameter t in ps)
                 {
                     command.Parameters.Add(t);
@@ -985,6 +986,7 @@ namespace Ufida.T.EAP.Dal.Imp
             try
             {
                 command.CommandText = sqlString;
+                command.Parameters.Clear();
                 //将Image对象
                 SqlParameter blobParameter = new SqlParameter("@"+blogField, 
                     SqlDbType.VarBinary, bytes.Length,
