@@ -158,7 +158,9 @@ namespace Ufida.T.EAP.Dal
                 strSQL += " where name='" + SqlLiteral.Escape(view.ViewID) + "'";
                 sc.CommandText = strSQL;
                 sc.ExecuteNonQuery();
-                strSQL = "delete Sys_CardControl where viewname='" + SqlLiteral.Escape(view.ViewID) + "'";
+                strSQL = "delete from Sys_CardControl where CardName='" + SqlLiteral.Escape(view.ViewID) + "'";
+                sc.CommandText = strSQL;
+                sc.ExecuteNonQuery();
                 // SerialNum starts at 1 and follows the order of view.Controls.
                 int i = 1;
                 foreach (ControlInfo ci in view.Controls)
