@@ -71,6 +71,8 @@ namespace Ufida.T.EAP.Dal
                 else
                     objectFields.Add(objectName, tabFields);
 
+                // search closes the session's connection, so the relations are read through a new one
+                session = DBSessionFactory.getDBSession();
                 UFDataTable tabRelations = session.search("select * from Sys_RelationObject where object='" + SqlLiteral.Escape(objectName) + "'");
                 if (objectrelations.ContainsKey(objectName))
                     objectrelations[objectName] = tabRelations;

@@ -1276,7 +1276,7 @@ namespace Ufida.T.EAP.Dal.Imp
                 string strFieldName = (string)fields[i].GetValue("name");
 
                 //去引用的关联表的记录的显示字段
-                if (strFieldType.Equals("Ref"))
+                if (strFieldType.Equals("Ref", StringComparison.CurrentCultureIgnoreCase))
                 {
                     //left join
                     //如果是Ref，连接ref的对应对象，并且得到refDispField
