@@ -99,6 +99,7 @@ namespace System.Data.SqlClient
 
         public override void Prepare()
         {
+            toPostgres().Prepare();
         }
 
         protected override void Dispose(bool disposing)

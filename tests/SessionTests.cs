@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Data;
-using System.IO;
 using System.Linq;
 using Ufida.T.EAP.Aop.Session;
 using Ufida.T.EAP.Dal;
@@ -9,24 +8,6 @@ using Ufida.T.EAP.Data;
 using Ufida.T.EAP.Dict;
 using Ufida.T.EAP.ErrorInfo;
 using Xunit;
-
-/// <summary>
-/// Runs statements on "default", each through a session of its own.
-/// </summary>
-static class Db
-{
-    public static void run(params string[] sqls)
-    {
-        foreach (string sql in sqls)
-            DBSessionFactory.getDBSession().executeNonQuery(sql);
-    }
-
-    public static object value(string sql)
-    {
-        IList rows = DBSessionFactory.getDBSession().find(sql);
-        return rows.Count == 0 ? null : ((IList)rows[0])[0];
-    }
-}
 
 public class SessionTests
 {
@@ -155,18 +136,7 @@ public class SessionTests
     public void TimedPagingRunOnTheLog()
     {
         Db.run("delete from i_log", "insert into i_log values (1); insert into i_log values (2); insert into i_log values (3)");
-        StringWriter output = new StringWriter();
-        TextWriter console = Console.Out;
-        Console.SetOut(output);
-        try
-        {
-            Test.Go(new string[0]);
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        string[] lines = output.ToString().Trim().Split('\n').Select(l => l.Trim()).ToArray();
+        string[] lines = Db.printed(() => Test.Go(new string[0])).Trim().Split('\n').Select(l => l.Trim()).ToArray();
         Assert.Equal(6, lines.Length);
         Assert.StartsWith("find list first use: ", lines[0]);
         Assert.Equal(new[] { "3", "0" }, lines.Skip(4));

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Ufida.T.EAP.Dal;
 using Ufida.T.EAP.Data;
 using Xunit;
@@ -21,19 +20,8 @@ public class SqlTextTests
     [Fact]
     public void SampleCountQueryIsPrinted()
     {
-        StringWriter output = new StringWriter();
-        TextWriter console = Console.Out;
-        Console.SetOut(output);
-        try
-        {
-            Test.Main(new string[0]);
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
         Assert.Equal("select count(*)  from customer where id='1313' and id in(select id from country where 1=1)",
-            output.ToString().Trim());
+            Db.printed(() => Test.Main(new string[0])).Trim());
     }
 
     [Fact]
