@@ -34,39 +34,39 @@ public class ServiceMethodTests
         }
     }
 
-    static void insertInTwoSessions(int first, int second)
+    static void insertInTwoSessions(params int[] ids)
     {
-        DBSession one = DBSessionFactory.getDBSession();
-        DBSession two = DBSessionFactory.getDBSession();
-        Assert.IsType<SqlAutoTranSessionImp>(one);
-        Assert.Same(one.Conn, two.Conn);
-        one.executeNonQuery("insert into t_service values (" + first + ")");
+        DBSession[] sessions = { DBSessionFactory.getDBSession(), DBSessionFactory.getDBSession() };
+        Assert.IsType<SqlAutoTranSessionImp>(sessions[0]);
+        Assert.Same(sessions[0].Conn, sessions[1].Conn);
+        for (int i = 0; i < ids.Length; i++)
+            sessions[i % 2].executeNonQuery("insert into t_service values (@id)",
+                new IDataParameter[] { SqlHelper.getParameter("@id", ids[i]) });
         // the caller that ran the method owns the transaction
-        one.commit();
-        one.close();
-        two.executeNonQuery("insert into t_service values (" + second + ")");
-        Assert.Equal(2, two.getCount("t_service", "id in (" + first + ", " + second + ")"));
+        sessions[0].commit();
+        sessions[0].close();
+        Assert.Equal(ids, sessions[1].find("select id from t_service where id in (" + string.Join(", ", ids) + ") order by id")
+            .Cast<System.Collections.IList>().Select(r => (int)r[0]));
     }
 
     [Fact]
     public void SessionsInsideAServiceMethod()
     {
         Db.run("drop table if exists t_service", "create table t_service (id int)");
-        ConnTransCollection committed = runService(AutoTran.简单事务, () => insertInTwoSessions(1, 2));
+        ConnTransCollection committed = runService(AutoTran.简单事务, () => insertInTwoSessions(1, 2, 3));
         Assert.Null(Db.value("select id from t_service"));
         committed.items.Single().Tran.Commit();
         committed.items[0].Conn.Close();
-        ConnTransCollection rolledBack = runService(AutoTran.简单事务, () => insertInTwoSessions(3, 4));
+        ConnTransCollection rolledBack = runService(AutoTran.简单事务, () => insertInTwoSessions(4, 5));
         rolledBack.items.Single().Tran.Rollback();
         rolledBack.items[0].Conn.Close();
-        Assert.Equal(2, DBSessionFactory.getDBSession().getCount("t_service", "id in (1, 2)"));
-        Assert.Equal(2, DBSessionFactory.getDBSession().getCount("t_service", "1=1"));
+        Assert.Equal(3, DBSessionFactory.getDBSession().getCount("t_service", "1=1"));
 
         runService(AutoTran.自动事务, () =>
         {
             SqlDBSessionImp session = Assert.IsType<SqlDBSessionImp>(DBSessionFactory.getDBSession());
             Assert.False(session.AutoCommit);
-            session.executeNonQuery("insert into t_service values (5)");
+            session.executeNonQuery("insert into t_service values (6)");
             Assert.Equal(ConnectionState.Open, session.Conn.State);
             session.close();
         });
