@@ -19,7 +19,7 @@ pg_ctlcluster "$version" main status >/dev/null || pg_ctlcluster "$version" main
 
 as_postgres() { runuser -u postgres -- psql -v ON_ERROR_STOP=1 -q "$@"; }
 as_postgres -v user="$user" -v password="$password" <<'SQL'
-select format('create role %I login password %L', :'user', :'password')
+select format('create role %I', :'user')
  where not exists (select 1 from pg_roles where rolname = :'user') \gexec
 select format('alter role %I login password %L', :'user', :'password') \gexec
 SQL
