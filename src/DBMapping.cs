@@ -53,9 +53,8 @@ namespace Ufida.T.EAP.Dal
                 UFDataRow[] rows = tab.getRowsArray();
                 for (int i = 0; i < rows.Length; i++)
                 {
-                    // Add throws ArgumentException if two Sys_Object names differ only in case,
-                    // whereas the lookup at load time overwrites instead.
-                    objectTableName.Add(rows[i].GetValue("name"), rows[i]);
+                    // As at load time, names differing only in case keep the last row read.
+                    objectTableName[rows[i].GetValue("name")] = rows[i];
                 }
             }
         }

@@ -282,15 +282,15 @@ namespace Ufida.T.EAP.Dal
 				}
                 else if (type.Equals("Decimal", StringComparison.CurrentCultureIgnoreCase))
 				{
-					return "" + value;
+					return getNumberString(value);
 				}
                 else if (type.Equals("Int", StringComparison.CurrentCultureIgnoreCase))
 				{
-					return "" + value;
+					return getNumberString(value);
 				}
                 else if (type.Equals("Double", StringComparison.CurrentCultureIgnoreCase))
 				{
-					return  "" + value ;
+					return getNumberString(value);
 				}
                 else if (type.Equals("Bool", StringComparison.CurrentCultureIgnoreCase))
 				{
@@ -306,5 +306,17 @@ namespace Ufida.T.EAP.Dal
 				throw ex;
 			}
 		}
+
+        /// <summary>
+        /// 数值字段的值：是数字时原样返回，否则作为字符串常量
+        /// </summary>
+        private static string getNumberString(object value)
+        {
+            decimal number;
+            if (decimal.TryParse(value.ToString(), System.Globalization.NumberStyles.Float,
+                System.Globalization.CultureInfo.InvariantCulture, out number))
+                return "" + value;
+            return "'" + value + "'";
+        }
 	}//end class
 }//end namespace

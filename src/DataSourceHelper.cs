@@ -29,6 +29,7 @@ namespace Ufida.T.EAP.Dal
 
             UFDataTable tab = session.search(
                 "select id,name,type,server,dbinstance,username,password,f1,f2 from i_datasource " + where);
+            session.close();
             // No matching rows gives null rather than an empty array, so callers must check for
             // null before reading the result.
             if (tab == null || tab.Count == 0)

@@ -27,19 +27,25 @@ namespace Ufida.T.EAP.Dal
             ArrayList list = new ArrayList();
             SqlConnection conn = getConnection();
             SqlCommand com = conn.CreateCommand();
-            com.CommandText = "select Name from Sys_VO";
-            SqlDataReader reader = com.ExecuteReader();
-
-            while (reader.Read())
+            try
             {
-                string s = reader.GetString(0);
-                list.Add(s);
-            }
+                com.CommandText = "select Name from Sys_VO";
+                SqlDataReader reader = com.ExecuteReader();
 
-            reader.Close();
-            com.Dispose();
-            conn.Close();
-            conn.Dispose();
+                while (reader.Read())
+                {
+                    string s = reader.GetString(0);
+                    list.Add(s);
+                }
+
+                reader.Close();
+            }
+            finally
+            {
+                com.Dispose();
+                conn.Close();
+                conn.Dispose();
+            }
 
             return list;
 
@@ -58,15 +64,21 @@ namespace Ufida.T.EAP.Dal
             SqlDataReader reader = null;
             object result = null;
 
-            reader = com.ExecuteReader();
-            if (reader.Read())
-                result = reader.GetValue(0);
+            try
+            {
+                reader = com.ExecuteReader();
+                if (reader.Read())
+                    result = reader.GetValue(0);
 
 
-            reader.Close();
-            com.Dispose();
-            conn.Close();
-            conn.Dispose();
+                reader.Close();
+            }
+            finally
+            {
+                com.Dispose();
+                conn.Close();
+                conn.Dispose();
+            }
 
             return result;
         }
@@ -84,16 +96,22 @@ namespace Ufida.T.EAP.Dal
             com.CommandText = sql;
 
             SqlDataReader reader = null;
-            reader = com.ExecuteReader();
-            while (reader.Read())
+            try
             {
-                list.Add(reader.GetValue(0));
-            }
+                reader = com.ExecuteReader();
+                while (reader.Read())
+                {
+                    list.Add(reader.GetValue(0));
+                }
 
-            reader.Close();
-            com.Dispose();
-            conn.Close();
-            conn.Dispose();
+                reader.Close();
+            }
+            finally
+            {
+                com.Dispose();
+                conn.Close();
+                conn.Dispose();
+            }
 
             return list;
         }
@@ -112,10 +130,16 @@ namespace Ufida.T.EAP.Dal
             sa.SelectCommand =com;
             // Fill leaves an already open connection open, which is why it is closed explicitly
             // afterwards.
-            sa.Fill(table);
-            com.Dispose();
-            conn.Close();
-            conn.Dispose();
+            try
+            {
+                sa.Fill(table);
+            }
+            finally
+            {
+                com.Dispose();
+                conn.Close();
+                conn.Dispose();
+            }
 
             return table;
         }
@@ -140,12 +164,14 @@ namespace Ufida.T.EAP.Dal
         {
             SqlConnection conn = getConnection();
             SqlCommand sc = conn.CreateCommand();
-            // getValue opens a second connection of its own, so two connections are open at this
-            // point.
-            object o = getValue("Select name from Sys_Card where name='" + SqlLiteral.Escape(view.ViewID) + "'");
-            string strSQL = "";
             try
             {
+                // getValue opens a second connection of its own, so two connections are open at this
+                // point.
+                object o = getValue("Select name from Sys_Card where name='" + SqlLiteral.Escape(view.ViewID) + "'");
+                string strSQL = "";
+                // The card is saved in one transaction; closing the connection after a failure rolls it back.
+                sc.Transaction = conn.BeginTransaction();
                 // The card row is inserted only when missing, so the update below always finds a
                 // row to set VO on.
                 if (o == null)
@@ -181,8 +207,9 @@ namespace Ufida.T.EAP.Dal
                     sc.ExecuteNonQuery();
                     i++;
                 }
+                sc.Transaction.Commit();
             }
-            catch { }
+            catch { throw; }
             finally
             {
                 sc.Dispose();

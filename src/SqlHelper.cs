@@ -27,9 +27,22 @@ namespace Ufida.T.EAP.Dal
             int selectTopIndex = selectString.IndexOf(" top ", StringComparison.CurrentCultureIgnoreCase);
             if (selectIndex != -1 && selectTopIndex == -1)
             {
-                selectString = selectString.Insert(selectIndex + "select".Length, " top " + topNum + " ");
+                //select distinct 时 top 放在 distinct 之后
+                int topIndex = selectIndex + "select".Length;
+                if (isDistinct(selectString, selectIndex))
+                    topIndex = selectString.IndexOf("distinct", topIndex, StringComparison.CurrentCultureIgnoreCase) + "distinct".Length;
+                selectString = selectString.Insert(topIndex, " top " + topNum + " ");
             }
             return selectString;
+        }
+
+        /// <summary>
+        /// select 之后是否是 distinct
+        /// </summary>
+        private static bool isDistinct(string selectString, int selectIndex)
+        {
+            return System.Text.RegularExpressions.Regex.IsMatch(selectString.Substring(selectIndex + "select".Length),
+                @"^\s+distinct\b", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         }
 
         /// <summary>
@@ -86,6 +99,9 @@ namespace Ufida.T.EAP.Dal
 
                 if (selectIndex != -1 && fromIndex != -1)
                 {
+                    //select distinct 时统计去重后的行数
+                    if (isDistinct(selectString, selectIndex))
+                        return "select count(*) from (" + selectString + ") t_count";
                     selectString = selectString.Remove(selectIndex + "select".Length, (fromIndex - (selectIndex + "select".Length)));
                     selectString = selectString.Insert(selectIndex + "select".Length, " count(*) ");
                 }
@@ -127,7 +143,9 @@ namespace Ufida.T.EAP.Dal
 			}//end if	
 			
 			//sql server里面的时间类型
-            if (dataBaseTypeName.Equals("datetime", StringComparison.CurrentCultureIgnoreCase))
+            if (dataBaseTypeName.Equals("datetime", StringComparison.CurrentCultureIgnoreCase) ||
+                dataBaseTypeName.Equals("smalldatetime", StringComparison.CurrentCultureIgnoreCase) ||
+                dataBaseTypeName.Equals("date", StringComparison.CurrentCultureIgnoreCase))
 			{
 				return (int)DataType.Date;
 			}//end if

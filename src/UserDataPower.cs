@@ -8,13 +8,16 @@ using System.Collections.Generic;
 namespace Ufida.T.EAP.Dal
 {
     /// <summary>
-    /// The filter builders read userID and tableName from static fields, so SetInnerValue or
-    /// GetCustomerIDSql must run first in the same call.
+    /// The filter builders read userID and tableName from static fields, one set per thread, so
+    /// SetInnerValue or GetCustomerIDSql must run first in the same call.
     /// </summary>
     public class UserDataPower
     {
+        [ThreadStatic]
         private static string tableName;
+        [ThreadStatic]
         private static string userID;
+        [ThreadStatic]
         private static string dataPower;
 
         private static void SetInnerValue(string paraObjName)

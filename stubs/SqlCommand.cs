@@ -110,14 +110,14 @@ namespace System.Data.SqlClient
         }
 
         /// <summary>
-        /// "select top N …" (SqlHelper.changeToTopString) becomes "select … limit N", and count(*),
+        /// "select [distinct] top N …" (SqlHelper.changeToTopString) becomes "select [distinct] … limit N", and count(*),
         /// a bigint in PostgreSQL, comes back as an int as it does from SQL Server.
         /// Npgsql takes the @name placeholders as they are.
         /// </summary>
         private NpgsqlCommand toPostgres()
         {
             string sql = commandText;
-            Match top = Regex.Match(sql, @"^(\s*select)\s+top\s+(\d+)\s", RegexOptions.IgnoreCase);
+            Match top = Regex.Match(sql, @"^(\s*select(?:\s+distinct)?)\s+top\s+(\d+)\s", RegexOptions.IgnoreCase);
             if (top.Success)
                 sql = top.Groups[1].Value + " " + sql.Substring(top.Length) + " limit " + top.Groups[2].Value;
             inner.CommandText = Regex.Replace(sql, @"count\(\*\)", "cast(count(*) as int)", RegexOptions.IgnoreCase);

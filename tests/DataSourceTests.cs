@@ -87,5 +87,9 @@ public class DataSourceTests
         Assert.Equal(1, DBSessionFactory.getDBSession().getCount("Sys_Card", "name='card''1'"));
         DataTable controls = DbHelper.getDataTable("select SerialNum, name, colsize from Sys_CardControl where CardName='card''1'");
         Assert.Equal(new object[] { 1, "b", 2 }, controls.Rows.Cast<DataRow>().Single().ItemArray);
+
+        card.Controls[0].Title = new string('t', 101);
+        Assert.ThrowsAny<Exception>(() => DbHelper.SaveView(card));
+        Assert.Equal("b", DbHelper.getValue("select name from Sys_CardControl where CardName='card''1'"));
     }
 }

@@ -12,6 +12,7 @@ public class SqlTextTests
     {
         Assert.Equal("select top 5  id from t", SqlHelper.changeToTopString("select id from t", 5));
         Assert.Equal("select top 3 id from t", SqlHelper.changeToTopString("select top 3 id from t", 5));
+        Assert.Equal("select distinct top 5  id from t", SqlHelper.changeToTopString("select distinct id from t", 5));
         // the from of a subquery in the select list is passed over
         Assert.Equal("select count(*)  from t where a in (select b from u)",
             SqlHelper.changeToSelectCountString("select (select max(x) from v) m, a from t where a in (select b from u)"));
@@ -53,6 +54,7 @@ public class SqlTextTests
         Assert.Equal("N'O''Brien'", DBSessionFactory.getFieldValueString("text", "O'Brien"));
         Assert.Equal("'2026-01-02'", DBSessionFactory.getFieldValueString("Date", "2026-01-02"));
         Assert.Equal("12.5", DBSessionFactory.getFieldValueString("Double", 12.5));
+        Assert.Equal("'12 kg'", DBSessionFactory.getFieldValueString("Decimal", "12 kg"));
         Assert.Equal("1", DBSessionFactory.getFieldValueString("Bool", "True"));
         Assert.Equal("0", DBSessionFactory.getFieldValueString("Bool", "no"));
         Assert.Equal("'x'", DBSessionFactory.getFieldValueString("Other", "x"));
