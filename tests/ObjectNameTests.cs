@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Linq;
 using Ufida.T.EAP.Dal;
 using Ufida.T.EAP.Data;
@@ -8,7 +9,7 @@ public class ObjectNameTests
 {
     /// <summary>
     /// Maps an object to a new table: fields are "name type", or "name Ref linkObject refDispField",
-    /// or "name MulRef linkObject"; the table has a varchar column for each, or an int for Int.
+    /// or "name MulRef linkObject"; the table has a varchar column for each, or an int for Int and Bool.
     /// </summary>
     static void map(string objectName, string billItem, params string[] fields)
     {
@@ -19,7 +20,7 @@ public class ObjectNameTests
                 SqlHelper.getInsertStringFieldStr(billItem) + ")",
             "drop table if exists " + table,
             "create table " + table + " (" + string.Join(", ", fields.Select(f => f.Split(' ')[0] +
-                (f.Split(' ')[1] == "Int" ? " int" : " varchar(100)"))) + ")");
+                (f.Split(' ')[1] is "Int" or "Bool" ? " int" : " varchar(100)"))) + ")");
         foreach (string field in fields)
         {
             string[] parts = field.Split(' ').Concat(new string[] { null, null }).ToArray();
@@ -50,7 +51,7 @@ public class ObjectNameTests
         Db.run("insert into Sys_RelationObject (object, relationObject) values ('J6Customer', 'J6Contact')",
             "insert into t_j6area values ('a1', 'North')",
             "insert into t_j6tag values ('g1', 'big'); insert into t_j6tag values ('g2', 'new'); insert into t_j6tag values ('g3', 'old')",
-            "insert into t_j6customer values ('c1', 'Acme', 'a1', 'g1,g2'); insert into t_j6customer values ('c2', 'Other', null, null)",
+            "insert into t_j6customer values ('c1', 'Acme', 'a1', 'g1,g2'); insert into t_j6customer values ('c2', 'Other', 'a9', null)",
             "insert into t_j6contact values ('p1', 'c1', 'Ann'); insert into t_j6contact values ('p2', 'c2', 'Bob')",
             "insert into t_j6item values ('i1', 'c1', 5)");
         DBMapping.RefreshBy("J6Customer");
@@ -63,6 +64,10 @@ public class ObjectNameTests
 
         UFDataTable byExample = DBSessionFactory.getDBSession().search("J6Customer", row(RowStatus.UNCHANGED, "name", "Other"));
         Assert.Equal("c2", byExample.getRowsArray().Single()["id"]);
+        // an empty example lists every row, and the call closes its connection
+        DBSession session = DBSessionFactory.getDBSession();
+        Assert.Equal(2, session.search("J6Customer", row(RowStatus.UNCHANGED)).Count);
+        Assert.Equal(ConnectionState.Closed, session.Conn.State);
 
         UFDataRow customer = DBSessionFactory.getDBSession().searchByPrimaryKey("J6Customer", "c1");
         Assert.Equal("North", ((UFDataRow)customer["idarea"])["name"]);
@@ -70,16 +75,24 @@ public class ObjectNameTests
         Assert.Equal("Ann", ((UFDataTable)customer["J6Contact"]).getRowsArray().Single()["name"]);
         Assert.Equal(5, ((UFDataTable)customer["J6Item"]).getRowsArray().Single()["qty"]);
         Assert.Null(DBSessionFactory.getDBSession().searchByPrimaryKey("J6Customer", "none"));
+        // a Ref to a row that is gone keeps its id
+        Assert.Equal("a9", DBSessionFactory.getDBSession().searchByPrimaryKey("J6Customer", "c2")["idarea"]);
+
+        // a Ref to the object's own table, as in a tree, and two Refs to one object: each joins under an alias of its own
+        map("J6Node", null, "id Text", "name Text", "parent Ref J6Node name", "area Ref J6Area name", "home Ref J6Area name");
+        Db.run("insert into t_j6node values ('n1', 'top', null, null, null); insert into t_j6node values ('n2', 'leaf', 'n1', 'a1', 'a1')");
+        UFDataRow leaf = DBSessionFactory.getDBSession().search("J6Node", "tb_t_j6node.id='n2'").getRowsArray().Single();
+        Assert.Equal(new[] { "top", "North", "North" }, new[] { leaf["nameparent"], leaf["namearea"], leaf["namehome"] });
     }
 
     [Fact]
     public void WriteByObjectNameAndRowStatus()
     {
-        map("J7Order", null, "id Text", "name Text", "qty Int");
-        UFDataRow order = row(RowStatus.INSERT, "name", "O'Brien", "qty", 3);
+        map("J7Order", null, "id Text", "name Text", "qty Int", "paid Bool");
+        UFDataRow order = row(RowStatus.INSERT, "name", "O'Brien", "qty", 3, "paid", true);
         Assert.True(DBSessionFactory.getDBSession().executeNonQuery("J7Order", order));
         Assert.Equal(order.RowIndentify, order["id"]);
-        Assert.Equal(3, Db.value("select qty from t_j7order where id='" + order.RowIndentify + "' and name='O''Brien'"));
+        Assert.Equal(3, Db.value("select qty from t_j7order where id='" + order.RowIndentify + "' and name='O''Brien' and paid=1"));
 
         order.SetValue("qty", 4);
         order.RowStatus = RowStatus.UPDATE;
@@ -115,6 +128,19 @@ public class ObjectNameTests
         Assert.True(DBSessionFactory.getDBSession().executeNonQuery(failing));
         Assert.Equal("h1", Db.value("select id from t_j7head"));
         Assert.Equal(2, Db.value("select qty from t_j7line where idJ7Head='h1'"));
+
+        // in a transaction that the caller began, the set and the lookup join it, and the caller ends it
+        DBSession session = DBSessionFactory.getDBSession();
+        session.beginTransaction();
+        session.execute("insert into t_j7head (id) values ('h2')");
+        UFDataSet lines = new UFDataSet();
+        lines.AddDataTable("J7Line", new UFDataTable());
+        lines.GetDataTable("J7Line").AddRow(row(RowStatus.INSERT, "id", "l2", "idJ7Head", "h2", "qty", 1));
+        Assert.True(session.executeNonQuery(lines));
+        Assert.Equal("h2", session.searchByPrimaryKey("J7Head", "h2")["id"]);
+        session.rollback();
+        session.close();
+        Assert.Null(Db.value("select id from t_j7line where id='l2'"));
     }
 
     [Fact]

@@ -39,9 +39,13 @@ public class ServiceMethodTests
         DBSession[] sessions = { DBSessionFactory.getDBSession(), DBSessionFactory.getDBSession() };
         Assert.IsType<SqlAutoTranSessionImp>(sessions[0]);
         Assert.Same(sessions[0].Conn, sessions[1].Conn);
+        // one parameter goes with each statement in turn, whichever session runs it
+        IDataParameter id = SqlHelper.getParameter("@id", 0);
         for (int i = 0; i < ids.Length; i++)
-            sessions[i % 2].executeNonQuery("insert into t_service values (@id)",
-                new IDataParameter[] { SqlHelper.getParameter("@id", ids[i]) });
+        {
+            id.Value = ids[i];
+            sessions[i % 2].executeNonQuery("insert into t_service values (@id)", new IDataParameter[] { id });
+        }
         // the caller that ran the method owns the transaction
         sessions[0].commit();
         sessions[0].close();
@@ -70,6 +74,34 @@ public class ServiceMethodTests
             Assert.Equal(ConnectionState.Open, session.Conn.State);
             session.close();
         });
+
+        // a call that gets a session of its own closes it
+        int open = connections();
+        runService(AutoTran.自动事务, () =>
+        {
+            new DataSourceHelper().getDbStrs(null);
+            new DataSourceHelper().getDbStrs(null);
+        });
+        Assert.True(connections() <= open);
+
+        // a session made with no service method while a collection is live takes a transaction of its own in it
+        ConnTransCollection live = runService(AutoTran.简单事务, () =>
+        {
+            DBSessionFactory.getDBSession();
+            Thread.SetData(Thread.GetNamedDataSlot("s_m_Attribute"), null);
+            new SqlAutoTranSessionImp("default");
+        });
+        Assert.Equal(2, live.items.Count);
+        foreach (ConnTranPair pair in live.items)
+        {
+            pair.Tran.Rollback();
+            pair.Conn.Close();
+        }
+    }
+
+    static int connections()
+    {
+        return (int)Db.value("select count(*) from pg_stat_activity where datname=current_database()");
     }
 
     [Fact]

@@ -83,6 +83,11 @@ public class SessionTests
         IList third = DBSessionFactory.getDBSession().findBatch("select id from t_page order by id", 2, 2);
         Assert.Equal(5, ((IList)third[0])[0]);
         Assert.Single(third);
+
+        Db.run("insert into t_page values (5)");
+        UFTable distinct = DBSessionFactory.getDBSession().findTableFirst("select distinct id from t_page where id > 3", 5);
+        Assert.Equal(2, distinct.PagePara.TotalCount);
+        Assert.Equal(2, distinct.Count);
     }
 
     [Fact]
@@ -91,8 +96,10 @@ public class SessionTests
         Db.run("drop table if exists t_exec", "create table t_exec (id int, name varchar(20), data bytea)");
         Assert.True(DBSessionFactory.getDBSession().execute("insert into t_exec (id) values (1)"));
         Assert.Equal(1, DBSessionFactory.getDBSession().executeNonQuery("update t_exec set name='a' where id=1"));
-        Assert.Equal(1, DBSessionFactory.getDBSession().executeNonQuery("insert into t_exec (id, name) values (2, @name)",
-            new IDataParameter[] { SqlHelper.getParameter("@name", "O'Brien") }));
+        // a parameter goes with its statement only, so the next session can take it again
+        IDataParameter[] name = { SqlHelper.getParameter("@name", "O'Brien") };
+        Assert.Equal(1, DBSessionFactory.getDBSession().executeNonQuery("insert into t_exec (id, name) values (2, @name)", name));
+        Assert.Equal(1, DBSessionFactory.getDBSession().executeNonQuery("update t_exec set name=@name where id=1", name));
         byte[] image = { 0, 1, 2, 255 };
         Assert.Equal(1, DBSessionFactory.getDBSession().executeNonQueryWithImage("update t_exec set data=@data where id=2", "data", image));
 

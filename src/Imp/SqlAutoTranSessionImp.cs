@@ -89,7 +89,7 @@ namespace Ufida.T.EAP.Dal.Imp
                     command = conn.CreateCommand();
                     command.Transaction = transaction;
                 }
-                else if (sm.AutoTran == AutoTran.自动事务)      //如果是自动事务并且现有事务集合体不为空则采用新的事务                                              
+                else      //如果是自动事务(或没有服务方法、不控制)并且现有事务集合体不为空则采用新的事务                                              
                 {
                     createNewConn(sm, ctc,true);         
                 }                       
@@ -378,6 +378,13 @@ namespace Ufida.T.EAP.Dal.Imp
                 log.Warn(ex.Message);
                 throw new DatabaseError_N(sqlString, ex.Message);
             }
+            finally
+            {
+                if (reader != null)
+                {
+                    reader.Close();
+                }
+            }
         }
 
 		/// <summary>
@@ -419,6 +426,13 @@ namespace Ufida.T.EAP.Dal.Imp
 			{
 				log.Warn(ex.Message);
 				throw new DatabaseError_N(sqlString, ex.Message);
+			}
+			finally
+			{
+				if (reader != null)
+				{
+					reader.Close();
+				}
 			}
 		}
 
@@ -565,7 +579,6 @@ namespace Ufida.T.EAP.Dal.Imp
             try
             {
                 command.CommandText = sqlString;
-                command.Parameters.Clear();
                 foreach (DbParameter p in ps)
                 {
                     command.Parameters.Add(p);
@@ -578,6 +591,11 @@ namespace Ufida.T.EAP.Dal.Imp
                 log.Warn(ex.Message);
                 throw new DatabaseError_N(sqlString, ex.Message);
             }
+            finally
+            {
+                //参数只属于这条语句
+                command.Parameters.Clear();
+            }
         }
 
         public int executeNonQueryWithImage(string sqlString, string blogField, byte[] bytes)
@@ -585,7 +603,6 @@ namespace Ufida.T.EAP.Dal.Imp
             try
             {
                 command.CommandText = sqlString;
-                command.Parameters.Clear();
                 SqlParameter SqlParameter = new SqlParameter("@"+blogField, SqlDbType.VarBinary, bytes.Length,
                     ParameterDirection.Input, false, 0, 0, null, DataRowVersion.Current, bytes);         
                 command.Parameters.Add(SqlParameter); 
@@ -596,6 +613,11 @@ namespace Ufida.T.EAP.Dal.Imp
             {
                 log.Warn(ex.Message);
                 throw new DatabaseError_N(sqlString, ex.Message);
+            }
+            finally
+            {
+                //参数只属于这条语句
+                command.Parameters.Clear();
             }
         }
 

@@ -77,10 +77,11 @@ namespace Ufida.T.EAP.Dal.Imp
         /// <returns>每行一个值列表</returns>
         public IList find(String sqlString)
         {
+            SqlDataReader reader = null;
             try
             {
                 command.CommandText = sqlString;
-                SqlDataReader reader = command.ExecuteReader();
+                reader = command.ExecuteReader();
                 IList list = new ArrayList();
                 //取数据 数据是二维数据
                 //遍历
@@ -103,6 +104,10 @@ namespace Ufida.T.EAP.Dal.Imp
             }
             finally
             {
+                if (reader != null)
+                {
+                    reader.Close();
+                }
                 if (autoCommit)
                 {
                     close();
@@ -480,23 +485,33 @@ namespace Ufida.T.EAP.Dal.Imp
         /// <returns>查询结果</returns>
         public UFDataTable search(String objectName, String whereSql)
         {
-            //得到对应Table的映射
-            UFDataRow rowTableMapping = DBMapping.getObjectToTableRow(objectName);
+            try
+            {
+                //得到对应Table的映射
+                UFDataRow rowTableMapping = DBMapping.getObjectToTableRow(objectName);
 
-            //单表的独立查询   
-            string tableName = (string)rowTableMapping.GetValue("mainTable");
-            string tableAlias=getTableAlias(tableName);
+                //单表的独立查询   
+                string tableName = (string)rowTableMapping.GetValue("mainTable");
+                string tableAlias=getTableAlias(tableName);
 
-            //得到Object ==>Fields
-            UFDataTable dtFields = DBMapping.getFields(objectName);
-            UFDataRow[] rowFields = dtFields.getRowsArray();
-            String selectString = getSelectStringWithJoin(tableAlias, rowFields);
-            String joinString = getJoinString(tableAlias, rowFields);
+                //得到Object ==>Fields
+                UFDataTable dtFields = DBMapping.getFields(objectName);
+                UFDataRow[] rowFields = dtFields.getRowsArray();
+                String selectString = getSelectStringWithJoin(tableAlias, rowFields);
+                String joinString = getJoinString(tableAlias, rowFields);
 
-            string sqlString = "select " + selectString + " from " + tableName
-                + " " + tableAlias +joinString+ " where " + whereSql;
+                string sqlString = "select " + selectString + " from " + tableName
+                    + " " + tableAlias +joinString+ " where " + whereSql;
 
-            return innerSearch(sqlString);
+                return innerSearch(sqlString);
+            }
+            finally
+            {
+                if (autoCommit)
+                {
+                    close();
+                }
+            }
         }
         //查询树
         private UFDataTable innerSearchTree(String objectName, String whereSql)
@@ -523,6 +538,9 @@ namespace Ufida.T.EAP.Dal.Imp
         public UFDataTable search(String objectName, UFDataRow rowData)
         {
             String whereSql = getWhereSqlFromRowWithAlias(objectName,rowData);
+            //没有条件时查询全部
+            if (whereSql.Length == 0)
+                whereSql = "1=1";
             return search(objectName,whereSql);
         }
 
@@ -536,9 +554,12 @@ namespace Ufida.T.EAP.Dal.Imp
         public UFDataRow searchByPrimaryKey(string objectName, string key)
         {
             UFDataRow rowData = null;
+            //调用者已开启事务时加入该事务，由调用者提交或回滚
+            bool callerTransaction = !autoCommit && transaction != null;
             try
             {
-                beginTransaction();
+                if (!callerTransaction)
+                    beginTransaction();
                 //业务异常
                 //得到对应Table的映射
                 UFDataRow rowTableMapping = DBMapping.getObjectToTableRow(objectName);
@@ -584,7 +605,9 @@ namespace Ufida.T.EAP.Dal.Imp
                                 string optionWhereSql = "id='" + escapeSqlValue(rowData.GetValue(strFieldName).ToString().Trim()) + "'";
                                 UFDataTable optinoUfDataTable =
                                     innerSearch(linkObject, optionWhereSql);
-                                rowData.SetValue(strFieldName, optinoUfDataTable.getRows()[0]);
+                                //引用的记录已不存在时保留原值
+                                if (optinoUfDataTable.Count > 0)
+                                    rowData.SetValue(strFieldName, optinoUfDataTable.getRows()[0]);
                             }
                         }
                         else if (strFieldType.Equals("MulRef", StringComparison.CurrentCultureIgnoreCase))
@@ -652,19 +675,22 @@ namespace Ufida.T.EAP.Dal.Imp
                         rowData.SetValue(strBillItem, optinoUfDataTable);
                     }
                 }
-                commit();
+                if (!callerTransaction)
+                    commit();
                 return rowData;
             }
             catch (Exception e)
             {
                 //回滚
-                rollback();
+                if (!callerTransaction)
+                    rollback();
                 //业务异常
                 throw e;
             }
             finally
             {
-                close();
+                if (!callerTransaction)
+                    close();
             }            
         }
         /// <summary>
@@ -708,9 +734,12 @@ namespace Ufida.T.EAP.Dal.Imp
         /// <returns></returns>
         public bool executeNonQuery(UFDataSet dataSet)
         {
+            //调用者已开启事务时加入该事务，由调用者提交或回滚
+            bool callerTransaction = !autoCommit && transaction != null;
             try
             {
-                beginTransaction();
+                if (!callerTransaction)
+                    beginTransaction();
                 string[] objNames = dataSet.Keys;
                 //遍历
                 for (int i = 0; i < objNames.Length; i++)
@@ -737,18 +766,21 @@ namespace Ufida.T.EAP.Dal.Imp
                         innerExecuteNonQuery(tableName, fieldsArray, rows[j]);
                     }
                 }
-                commit();
+                if (!callerTransaction)
+                    commit();
                 return true;
             }
             catch (Exception e)
             {
-                rollback();
+                if (!callerTransaction)
+                    rollback();
                 //业务异常
                 throw e;
             }
             finally
             {
-                close();
+                if (!callerTransaction)
+                    close();
             }
         }
 
@@ -761,9 +793,12 @@ namespace Ufida.T.EAP.Dal.Imp
         /// <returns></returns>
         public bool executeNonQuery(string objectName, UFDataTable dataTable)
         {
+            //调用者已开启事务时加入该事务，由调用者提交或回滚
+            bool callerTransaction = !autoCommit && transaction != null;
             try
             {
-                beginTransaction();
+                if (!callerTransaction)
+                    beginTransaction();
                 //得到对应Table的映射
                 UFDataRow rowTableMapping = DBMapping.getObjectToTableRow(objectName);
 
@@ -782,18 +817,21 @@ namespace Ufida.T.EAP.Dal.Imp
                 {
                     innerExecuteNonQuery(tableName, fieldsArray, rows[j]);
                 }
-                commit();
+                if (!callerTransaction)
+                    commit();
                 return true;
             }
             catch (Exception e)
             {
-                rollback();
+                if (!callerTransaction)
+                    rollback();
                 //业务异常
                 throw e;
             }
             finally
             {
-                close();
+                if (!callerTransaction)
+                    close();
             }
         }
 
@@ -958,7 +996,6 @@ namespace Ufida.T.EAP.Dal.Imp
             try
             {
                 command.CommandText = sqlString;
-                command.Parameters.Clear();
                 foreach (System.Data.Common.DbParameter t in ps)
                 {
                     command.Parameters.Add(t);
@@ -974,6 +1011,8 @@ namespace Ufida.T.EAP.Dal.Imp
             }
             finally
             {
+                //参数只属于这条语句
+                command.Parameters.Clear();
                 if (autoCommit)
                 {
                     close();
@@ -986,7 +1025,6 @@ namespace Ufida.T.EAP.Dal.Imp
             try
             {
                 command.CommandText = sqlString;
-                command.Parameters.Clear();
                 //将Image对象
                 SqlParameter blobParameter = new SqlParameter("@"+blogField, 
                     SqlDbType.VarBinary, bytes.Length,
@@ -1003,6 +1041,8 @@ namespace Ufida.T.EAP.Dal.Imp
             }
             finally
             {
+                //参数只属于这条语句
+                command.Parameters.Clear();
                 if (autoCommit)
                 {
                     close();
@@ -1242,7 +1282,7 @@ namespace Ufida.T.EAP.Dal.Imp
                     UFDataRow rowTableMappingTemp = DBMapping.getObjectToTableRow(linkObject);
                     //Ref记录型对象表
                     string fieldTableName = (string)rowTableMappingTemp.GetValue("mainTable");
-                    string fieldTableAlias = getTableAlias(fieldTableName);
+                    string fieldTableAlias = getRefTableAlias(tableAlias, fields, i);
 
                     string refDispField = (String)fields[i].GetValue("refDispField");
                     columns.Append(fieldTableAlias).Append(".");
@@ -1284,7 +1324,7 @@ namespace Ufida.T.EAP.Dal.Imp
                     UFDataRow rowTableMappingTemp = DBMapping.getObjectToTableRow(linkObject);
                     //Ref记录型对象表
                     string fieldTableName = (string)rowTableMappingTemp.GetValue("mainTable");
-                    string fieldTableAlias = getTableAlias(fieldTableName);
+                    string fieldTableAlias = getRefTableAlias(tableAlias, fields, i);
 
                     string refDispField = (String)fields[i].GetValue("refDispField");
                     //表格做连接方式来实现
@@ -1305,6 +1345,26 @@ namespace Ufida.T.EAP.Dal.Imp
         private string getTableAlias(string tableName)
         {
             return "tb_" + tableName;
+        }
+
+        /// <summary>
+        /// 得到Ref字段连接的表的别名，该表已在查询中(主表或前面Ref字段连接的表)时别名后加上字段名
+        /// </summary>
+        private string getRefTableAlias(string tableAlias, UFDataRow[] fields, int index)
+        {
+            string fieldTableAlias = getTableAlias(getRefTableName(fields[index]));
+            bool used = fieldTableAlias.Equals(tableAlias, StringComparison.CurrentCultureIgnoreCase);
+            for (int i = 0; i < index && !used; i++)
+            {
+                used = ((string)fields[i].GetValue("type")).Equals("Ref", StringComparison.CurrentCultureIgnoreCase)
+                    && fieldTableAlias.Equals(getTableAlias(getRefTableName(fields[i])), StringComparison.CurrentCultureIgnoreCase);
+            }
+            return used ? fieldTableAlias + (string)fields[index].GetValue("name") : fieldTableAlias;
+        }
+
+        private string getRefTableName(UFDataRow field)
+        {
+            return (string)DBMapping.getObjectToTableRow((string)field.GetValue("linkObject")).GetValue("mainTable");
         }
 
         private string getInString(string[] values)
@@ -1404,7 +1464,11 @@ namespace Ufida.T.EAP.Dal.Imp
         private string getNumericValueString(object value)
         {
             TypeCode code = Convert.GetTypeCode(value);
-            if (code == TypeCode.Boolean || (code >= TypeCode.SByte && code <= TypeCode.Decimal))
+            if (code == TypeCode.Boolean)
+            {
+                return (bool)value ? "1" : "0";
+            }
+            if (code >= TypeCode.SByte && code <= TypeCode.Decimal)
             {
                 return "" + value;
             }
