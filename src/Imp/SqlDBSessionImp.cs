@@ -1282,7 +1282,7 @@ namespace Ufida.T.EAP.Dal.Imp
                     UFDataRow rowTableMappingTemp = DBMapping.getObjectToTableRow(linkObject);
                     //Ref记录型对象表
                     string fieldTableName = (string)rowTableMappingTemp.GetValue("mainTable");
-                    string fieldTableAlias = getRefTableAlias(tableAlias, fields, i);
+                    string fieldTableAlias = getRefTableAlias(tableAlias, fieldTableName, fields, i);
 
                     string refDispField = (String)fields[i].GetValue("refDispField");
                     columns.Append(fieldTableAlias).Append(".");
@@ -1324,7 +1324,7 @@ namespace Ufida.T.EAP.Dal.Imp
                     UFDataRow rowTableMappingTemp = DBMapping.getObjectToTableRow(linkObject);
                     //Ref记录型对象表
                     string fieldTableName = (string)rowTableMappingTemp.GetValue("mainTable");
-                    string fieldTableAlias = getRefTableAlias(tableAlias, fields, i);
+                    string fieldTableAlias = getRefTableAlias(tableAlias, fieldTableName, fields, i);
 
                     string refDispField = (String)fields[i].GetValue("refDispField");
                     //表格做连接方式来实现
@@ -1350,9 +1350,9 @@ namespace Ufida.T.EAP.Dal.Imp
         /// <summary>
         /// 得到Ref字段连接的表的别名，该表已在查询中(主表或前面Ref字段连接的表)时别名后加上字段名
         /// </summary>
-        private string getRefTableAlias(string tableAlias, UFDataRow[] fields, int index)
+        private string getRefTableAlias(string tableAlias, string fieldTableName, UFDataRow[] fields, int index)
         {
-            string fieldTableAlias = getTableAlias(getRefTableName(fields[index]));
+            string fieldTableAlias = getTableAlias(fieldTableName);
             bool used = fieldTableAlias.Equals(tableAlias, StringComparison.CurrentCultureIgnoreCase);
             for (int i = 0; i < index && !used; i++)
             {
