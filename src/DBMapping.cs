@@ -22,11 +22,11 @@ namespace Ufida.T.EAP.Dal
 
         DBMapping()
         {
-            lookUpOjbectToTableConfig();
+            lookUpObjectToTableConfig();
         }
 
 
-        void lookUpOjbectToTableConfig()
+        void lookUpObjectToTableConfig()
         {
             DBSession session = DBSessionFactory.getDBSession();
             UFDataTable tab = session.search("select name, mainTable,type,imain,billItem from Sys_Object");
@@ -122,7 +122,7 @@ namespace Ufida.T.EAP.Dal
                 {
                     // On a miss, all Sys_Object rows are reloaded. A name that is still absent
                     // returns null, and every later lookup of it repeats the full query.
-                    MAPPING.lookUpOjbectToTableConfig();
+                    MAPPING.lookUpObjectToTableConfig();
                     return (UFDataRow)objectTableName[objectName];
                 }
             }

@@ -64,34 +64,34 @@ namespace Ufida.T.EAP.Dal
                     {
                         break;
                     }
-                    int condition = 0;
-                    int condition2 = 0;
+                    int bracketCount = 0;
+                    int openIndex = 0;
                     while (true)
                     {
-                        condition2 = selectString.IndexOf("(", condition2 + 1, fromIndex - condition2, StringComparison.CurrentCultureIgnoreCase);
-                        if (condition2 != -1)
+                        openIndex = selectString.IndexOf("(", openIndex + 1, fromIndex - openIndex, StringComparison.CurrentCultureIgnoreCase);
+                        if (openIndex != -1)
                         {
-                            condition++;
+                            bracketCount++;
                         }
                         else
                         {
                             break;
                         }
                     }
-                    int condition3 = 0;
+                    int closeIndex = 0;
                     while (true)
                     {
-                        condition3 = selectString.IndexOf(")", condition3 + 1, fromIndex - condition3, StringComparison.CurrentCultureIgnoreCase);
-                        if (condition3 != -1)
+                        closeIndex = selectString.IndexOf(")", closeIndex + 1, fromIndex - closeIndex, StringComparison.CurrentCultureIgnoreCase);
+                        if (closeIndex != -1)
                         {
-                            condition--;
+                            bracketCount--;
                         }
                         else
                         {
                             break;
                         }
                     }
-                    if (condition == 0)
+                    if (bracketCount == 0)
                     {
                         break;
                     }

@@ -27,13 +27,13 @@ namespace Ufida.T.EAP.Dal
                 tableName = null;
             else
             {
-                IList list = DBSessionFactory.getDBSession().find(
+                IList tableRows = DBSessionFactory.getDBSession().find(
                     "select mainTable from sys_Object where name='" + SqlLiteral.Escape(paraObjName) + "'");
 
-                if (list.Count != 0)
+                if (tableRows.Count != 0)
                 {
-                    IList list1 = (IList)list[0];
-                    tableName = list1[0].ToString();
+                    IList tableRow = (IList)tableRows[0];
+                    tableName = tableRow[0].ToString();
                 }
             }
 
@@ -43,16 +43,16 @@ namespace Ufida.T.EAP.Dal
             userID = user.UserID;
 
             string sql = "select data from Sys_userdata where userid='" + SqlLiteral.Escape(userID) + "'";
-            IList list2 = DBSessionFactory.getDBSession().find(sql);
+            IList powerRows = DBSessionFactory.getDBSession().find(sql);
 
-            if (list2.Count == 0)
+            if (powerRows.Count == 0)
             {
                 dataPower = null;
             }
             else
             {
-                IList list3 = (IList)list2[0];
-                dataPower = list3[0].ToString();
+                IList powerRow = (IList)powerRows[0];
+                dataPower = powerRow[0].ToString();
             }
 
         }
@@ -171,8 +171,8 @@ namespace Ufida.T.EAP.Dal
             string sql = "select data from Sys_userdata where userid='" + SqlLiteral.Escape(userID) + "'";
             IList userDataPower = DBSessionFactory.getDBSession().find(sql);
             if (userDataPower.Count == 0) return null;
-            IList userDataPower1 = (IList)userDataPower[0];
-            string DataPower = userDataPower1[0].ToString();
+            IList powerRow = (IList)userDataPower[0];
+            string DataPower = powerRow[0].ToString();
 
             if (DataPower.Equals("1"))
             {

@@ -34,7 +34,7 @@ namespace Ufida.T.EAP.Dal.Imp
             this.openConn();
 		}
 
-        private System.Data.IsolationLevel getIsoLationLevel(System.Transactions.IsolationLevel level)
+        private System.Data.IsolationLevel getIsolationLevel(System.Transactions.IsolationLevel level)
         {
             if (level == System.Transactions.IsolationLevel.Chaos)
             {
@@ -121,7 +121,7 @@ namespace Ufida.T.EAP.Dal.Imp
             catch { }
             if (sm != null)     
             {                
-                    transaction = conn.BeginTransaction(getIsoLationLevel(sm.IsolationLevel));                
+                    transaction = conn.BeginTransaction(getIsolationLevel(sm.IsolationLevel));                
             }
             else 
             {
@@ -603,9 +603,9 @@ namespace Ufida.T.EAP.Dal.Imp
             try
             {
                 command.CommandText = sqlString;
-                SqlParameter SqlParameter = new SqlParameter("@"+blogField, SqlDbType.VarBinary, bytes.Length,
+                SqlParameter blobParameter = new SqlParameter("@"+blogField, SqlDbType.VarBinary, bytes.Length,
                     ParameterDirection.Input, false, 0, 0, null, DataRowVersion.Current, bytes);         
-                command.Parameters.Add(SqlParameter); 
+                command.Parameters.Add(blobParameter); 
                 int result = command.ExecuteNonQuery();
                 return result;
             }

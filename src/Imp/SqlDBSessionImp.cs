@@ -603,11 +603,11 @@ namespace Ufida.T.EAP.Dal.Imp
                                 string fieldTableName = (string)rowFieldsTableMapping.GetValue("mainTable");
 
                                 string optionWhereSql = "id='" + escapeSqlValue(rowData.GetValue(strFieldName).ToString().Trim()) + "'";
-                                UFDataTable optinoUfDataTable =
+                                UFDataTable optionUfDataTable =
                                     innerSearch(linkObject, optionWhereSql);
                                 //引用的记录已不存在时保留原值
-                                if (optinoUfDataTable.Count > 0)
-                                    rowData.SetValue(strFieldName, optinoUfDataTable.getRows()[0]);
+                                if (optionUfDataTable.Count > 0)
+                                    rowData.SetValue(strFieldName, optionUfDataTable.getRows()[0]);
                             }
                         }
                         else if (strFieldType.Equals("MulRef", StringComparison.CurrentCultureIgnoreCase))
@@ -633,9 +633,9 @@ namespace Ufida.T.EAP.Dal.Imp
                                 if (inString.Length > 0)
                                 {
                                     string optionWhereSql = "id in" + getInString(idsArray);
-                                    UFDataTable optinoUfDataTable =
+                                    UFDataTable optionUfDataTable =
                                         innerSearch(linkObject, optionWhereSql);
-                                    rowData.SetValue(strFieldName, optinoUfDataTable);
+                                    rowData.SetValue(strFieldName, optionUfDataTable);
                                 }else{
                                     rowData.SetValue(strFieldName,new UFDataTable());
                                 } 
@@ -656,9 +656,9 @@ namespace Ufida.T.EAP.Dal.Imp
                             UFDataRow rowTableMappingTemp = DBMapping.getObjectToTableRow(optionObjectName);
                             string optionWhereSql = "id" + objectName +
                                 "='" + escapeSqlValue(rowData.GetValue("id")) + "'";
-                            UFDataTable optinoUfDataTable =
+                            UFDataTable optionUfDataTable =
                                 innerSearch(optionObjectName, optionWhereSql);
-                            rowData.SetValue(optionObjectName, optinoUfDataTable);
+                            rowData.SetValue(optionObjectName, optionUfDataTable);
                         }
                     }
 
@@ -670,9 +670,9 @@ namespace Ufida.T.EAP.Dal.Imp
                         UFDataRow rowTableMappingTemp = DBMapping.getObjectToTableRow(strBillItem);
                         string optionWhereSql = "id" + objectName +
                             "='" + escapeSqlValue(rowData.GetValue("id")) + "'";
-                        UFDataTable optinoUfDataTable =
+                        UFDataTable optionUfDataTable =
                             innerSearch(strBillItem, optionWhereSql);
-                        rowData.SetValue(strBillItem, optinoUfDataTable);
+                        rowData.SetValue(strBillItem, optionUfDataTable);
                     }
                 }
                 if (!callerTransaction)
