@@ -37,7 +37,7 @@ namespace Ufida.T.EAP.Dal
             string[] strs = new string[tab.Count];
             for (int i = 0; i < tab.Count; i++)
             {
-                UFDataRow row = (UFDataRow)tab[i];
+                UFDataRow row = tab[i];
                 string id = (string)row["id"];
                 string name = (string)row["name"];
                 // type is read as an object and not cast, so it goes into the string by its
@@ -109,7 +109,7 @@ namespace Ufida.T.EAP.Dal
                     string[] tables = new string[tab.Count];
                     for (int i = 0; i < tab.Count; i++)
                     {
-                        UFDataRow row = (UFDataRow)tab[i];
+                        UFDataRow row = tab[i];
                         object obj = row.GetValue(0);
                         tables[i] = obj.ToString();
                     }
@@ -142,7 +142,7 @@ namespace Ufida.T.EAP.Dal
                     string[] dbs = new string[tab.Count];
                     for (int i = 0; i < tab.Count; i++)
                     {
-                        UFDataRow row = (UFDataRow)tab[i];
+                        UFDataRow row = tab[i];
                         object obj = row.GetValue(0);
                         dbs[i] = obj.ToString();
                     }
@@ -267,7 +267,7 @@ namespace Ufida.T.EAP.Dal
                     string[] columns = new string[tab.Count];
                     for (int i = 0; i < tab.Count; i++)
                     {
-                        UFDataRow row = (UFDataRow)tab[i];
+                        UFDataRow row = tab[i];
                         string columStr = "";
                         object columnname = row["column_name"];
                         object datatype = row["data_Type"];

@@ -1359,7 +1359,7 @@ namespace Ufida.T.EAP.Dal.Imp
                 used = ((string)fields[i].GetValue("type")).Equals("Ref", StringComparison.CurrentCultureIgnoreCase)
                     && fieldTableAlias.Equals(getTableAlias(getRefTableName(fields[i])), StringComparison.CurrentCultureIgnoreCase);
             }
-            return used ? fieldTableAlias + (string)fields[index].GetValue("name") : fieldTableAlias;
+            return used ? fieldTableAlias + fields[index].GetValue("name") : fieldTableAlias;
         }
 
         private string getRefTableName(UFDataRow field)
