@@ -60,8 +60,7 @@ namespace Ufida.T.EAP.Dal
 		public static DBSession getDBSession()
 		{
             string dsName = getDsName();
-            DBSession dbsess= getDBSession(dsName);
-            return dbsess;
+            return getDBSession(dsName);
 		}
 
         /// <summary>
@@ -70,8 +69,7 @@ namespace Ufida.T.EAP.Dal
         public static DBSession getUserCtrlTranSession()
         {
             string dsName = getDsName();
-            DBSession dbsess = getUserCtrlTranSession(dsName);
-            return dbsess;
+            return getUserCtrlTranSession(dsName);
         }
         /// <summary>
 		/// 获取数据库任务（主要为了方法使用）
@@ -109,8 +107,7 @@ namespace Ufida.T.EAP.Dal
                 {
                     if (dbtype == DBType.SQLServer)
                     {
-                        dbSession = new SqlAutoTranSessionImp(dataSource);
-                        return dbSession;
+                        return new SqlAutoTranSessionImp(dataSource);
                     }
                     else if (dbtype == DBType.Oracle)
                     {
@@ -152,8 +149,7 @@ namespace Ufida.T.EAP.Dal
             {
                 log.Warn("获取数据任务出错:" + ex.Message);
 
-                DBConnError ufce = new DBConnError(ex.Message);
-                throw ufce;
+                throw new DBConnError(ex.Message);
             }
 		}
         /// <summary>
@@ -192,8 +188,7 @@ namespace Ufida.T.EAP.Dal
             {
                 log.Warn("获取数据任务出错:" + ex.Message);
 
-                DBConnError ufce = new DBConnError(ex.Message);
-                throw ufce;
+                throw new DBConnError(ex.Message);
             }
         }
 
@@ -211,8 +206,7 @@ namespace Ufida.T.EAP.Dal
 				    DBSession dbSession=null;
 				    if(dbType == DBType.SQLServer)
 				    {
-					    SqlDBSessionImp sqlSes = new SqlDBSessionImp(server,dbName,user,password);
-					    return sqlSes;
+					    return new SqlDBSessionImp(server,dbName,user,password);
 				    }
 				    else if(dbType == DBType.Oracle)
 				    {

@@ -110,8 +110,7 @@ namespace Ufida.T.EAP.Dal
                     for (int i = 0; i < tab.Count; i++)
                     {
                         UFDataRow row = tab[i];
-                        object obj = row.GetValue(0);
-                        tables[i] = obj.ToString();
+                        tables[i] = row.GetValue(0).ToString();
                     }
                     return tables;
                 }
@@ -143,8 +142,7 @@ namespace Ufida.T.EAP.Dal
                     for (int i = 0; i < tab.Count; i++)
                     {
                         UFDataRow row = tab[i];
-                        object obj = row.GetValue(0);
-                        dbs[i] = obj.ToString();
+                        dbs[i] = row.GetValue(0).ToString();
                     }
                     return dbs;
                 }

@@ -34,8 +34,7 @@ namespace Ufida.T.EAP.Dal
 
                 while (reader.Read())
                 {
-                    string s = reader.GetString(0);
-                    list.Add(s);
+                    list.Add(reader.GetString(0));
                 }
 
                 reader.Close();

@@ -56,7 +56,6 @@ namespace Ufida.T.EAP.Dal
             {
                 int selectIndex = selectString.IndexOf("select", StringComparison.CurrentCultureIgnoreCase);
                 int fromIndex = 0;
-                int splitCount;
                 while (true)
                 {
                     fromIndex = selectString.IndexOf(" from ", fromIndex + 1, StringComparison.CurrentCultureIgnoreCase);
@@ -193,8 +192,7 @@ namespace Ufida.T.EAP.Dal
 		/// <param name="value">参数值</param>
 		public static IDataParameter getParameter(string parametername,object value)
 		{
-			SqlParameter p1 = new SqlParameter(parametername,value);
-			return p1;
+			return new SqlParameter(parametername,value);
 		}//end function getParameter	
 
 	}//end class	

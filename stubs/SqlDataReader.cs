@@ -34,11 +34,6 @@ namespace System.Data.SqlClient
             return inner.IsDBNull(i);
         }
 
-        public Type GetFieldType(int i)
-        {
-            return inner.GetFieldType(i);
-        }
-
         public string GetString(int i)
         {
             return inner.GetString(i);

@@ -76,7 +76,7 @@ namespace Ufida.T.EAP.Dal.Imp
         public void openConn() 
 		{		
             ServiceMethod sm =(ServiceMethod)Thread.GetData(Thread.GetNamedDataSlot("s_m_Attribute"));
-            ConnTransCollection ctc = ctc = (ConnTransCollection)Thread.GetData(Thread.GetNamedDataSlot("c_o_n_n_trans"));
+            ConnTransCollection ctc = (ConnTransCollection)Thread.GetData(Thread.GetNamedDataSlot("c_o_n_n_trans"));
             if (ctc != null && ctc.expired == false)   
             {
                 if (sm != null && sm.AutoTran == AutoTran.简单事务)     //如果是简单事务 采用同一个连接
@@ -205,8 +205,7 @@ namespace Ufida.T.EAP.Dal.Imp
             {
                 string selectCountSql = SqlHelper.changeToSelectCountString(sql);
                 command.CommandText = selectCountSql;
-                Object o = command.ExecuteScalar();
-                int totalCount = (int)o;
+                int totalCount = (int)command.ExecuteScalar();
                 string topSql = SqlHelper.changeToTopString(sql, pageSize);
                 command.CommandText = topSql;
                 SqlDataAdapter adapter = new SqlDataAdapter();
@@ -270,10 +269,6 @@ namespace Ufida.T.EAP.Dal.Imp
 				reader = command.ExecuteReader();				
 				IList list=new ArrayList();
 				int fieldCount=reader.FieldCount;
-				for (int i=0;i<fieldCount;i++)
-				{			
-					Type a=reader.GetFieldType(i);
-				}
 				while (reader.Read())
 				{					
 					IList l=new ArrayList();
@@ -322,10 +317,7 @@ namespace Ufida.T.EAP.Dal.Imp
                     }
                     count++;
                 }
-                Object[] os = new Object[2];
-                os[0] = list;
-                os[1] = count;
-                return os;
+                return new Object[] { list, count };
             }
             catch (Exception ex)
             {
@@ -446,8 +438,7 @@ namespace Ufida.T.EAP.Dal.Imp
 			try
 			{
 				command.CommandText = "select count(*) from "+tableName + " where " + whereSql;
-				object obj = command.ExecuteScalar();
-				return (int)obj;
+				return (int)command.ExecuteScalar();
 			}
 			catch(Exception ex)
 			{
@@ -539,7 +530,7 @@ namespace Ufida.T.EAP.Dal.Imp
 			try
 			{
 				command.CommandText = sqlString;
-				int flag=command.ExecuteNonQuery();
+				command.ExecuteNonQuery();
 				return true;
 			}
 			catch(Exception ex)
@@ -559,8 +550,7 @@ namespace Ufida.T.EAP.Dal.Imp
 			try
 			{
 				command.CommandText = sqlString;
-				int flag=command.ExecuteNonQuery();
-				return flag;
+				return command.ExecuteNonQuery();
 			}
 			catch(Exception ex)
 			{
@@ -583,8 +573,7 @@ namespace Ufida.T.EAP.Dal.Imp
                 {
                     command.Parameters.Add(p);
                 }
-                int result = command.ExecuteNonQuery();
-                return result;
+                return command.ExecuteNonQuery();
             }
             catch (Exception ex)
             {
@@ -606,8 +595,7 @@ namespace Ufida.T.EAP.Dal.Imp
                 SqlParameter blobParameter = new SqlParameter("@"+blogField, SqlDbType.VarBinary, bytes.Length,
                     ParameterDirection.Input, false, 0, 0, null, DataRowVersion.Current, bytes);         
                 command.Parameters.Add(blobParameter); 
-                int result = command.ExecuteNonQuery();
-                return result;
+                return command.ExecuteNonQuery();
             }
             catch (Exception ex)
             {

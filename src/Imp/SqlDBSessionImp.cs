@@ -122,8 +122,7 @@ namespace Ufida.T.EAP.Dal.Imp
                 //根据sql得到 对应的数据SQL
                 String sqlStringCount = SqlHelper.changeToSelectCountString(sql);
                 command.CommandText = sqlStringCount;
-                object count = command.ExecuteScalar();
-                int result = (int)count;
+                int result = (int)command.ExecuteScalar();
 
                 String sqlStringToTop = SqlHelper.changeToTopString(sql,pageSize);
                 command.CommandText = sqlStringToTop;
@@ -410,7 +409,6 @@ namespace Ufida.T.EAP.Dal.Imp
 
             //单表的独立查询   
             string tableName = (String)rowTableMapping.GetValue("mainTable");
-            string tableAlias=getTableAlias(tableName);
             
             //得到Object ==>Fields
             UFDataTable dtFields = DBMapping.getFields(objectName);
@@ -457,10 +455,7 @@ namespace Ufida.T.EAP.Dal.Imp
             try
             {
                 command.CommandText = "select count(*) from "+tableName+" where "+whereSql;
-                
-                object c = command.ExecuteScalar();
-
-                return (int)c;
+                return (int)command.ExecuteScalar();
             }
             catch (Exception e)
             {
@@ -804,7 +799,6 @@ namespace Ufida.T.EAP.Dal.Imp
 
                 //单表的独立操作   
                 string tableName = (string)rowTableMapping.GetValue("mainTable");
-                string tableAlias=getTableAlias(tableName);
 
                 //得到Object ==>Fields
                 UFDataTable fields = DBMapping.getFields(objectName);
@@ -850,7 +844,6 @@ namespace Ufida.T.EAP.Dal.Imp
 
                 //单表的独立操作   
                 string tableName = (string)rowTableMapping.GetValue("mainTable");
-                string tableAlias=getTableAlias(tableName);
 
                 //得到Object ==>Fields
                 UFDataTable fields = DBMapping.getFields(objectName);
@@ -929,7 +922,7 @@ namespace Ufida.T.EAP.Dal.Imp
         private void innerExecuteNonQuery(string sqlString)
         {
             command.CommandText = sqlString;
-            int affactLines = command.ExecuteNonQuery();
+            command.ExecuteNonQuery();
         }
 
         public bool execute(string sqlString)
@@ -937,7 +930,7 @@ namespace Ufida.T.EAP.Dal.Imp
             try
             {
                 command.CommandText = sqlString;
-                int affactLines = command.ExecuteNonQuery();
+                command.ExecuteNonQuery();
                 return true;
             }
             catch (Exception e)
@@ -966,8 +959,7 @@ namespace Ufida.T.EAP.Dal.Imp
             try
             {
                 command.CommandText = sqlString;
-                int affactLines = command.ExecuteNonQuery();
-                return affactLines;
+                return command.ExecuteNonQuery();
             }
             catch (Exception e)
             {
@@ -1000,8 +992,7 @@ namespace Ufida.T.EAP.Dal.Imp
                 {
                     command.Parameters.Add(t);
                 }
-                int affactLines = command.ExecuteNonQuery();
-                return affactLines;
+                return command.ExecuteNonQuery();
             }
             catch (Exception e)
             {
@@ -1031,8 +1022,7 @@ namespace Ufida.T.EAP.Dal.Imp
                     ParameterDirection.Input, false, 0, 0,
                     null, DataRowVersion.Current, bytes);
                 command.Parameters.Add(blobParameter);
-                int affactLines = command.ExecuteNonQuery();
-                return affactLines;
+                return command.ExecuteNonQuery();
             }
             catch (Exception e)
             {
@@ -1244,7 +1234,6 @@ namespace Ufida.T.EAP.Dal.Imp
             //遍历单行
             for (int i = 0; i < fields.Length; i++)
             {
-                string strFieldType = (string)fields[i].GetValue("type");
                 string strFieldName = (string)fields[i].GetValue("name");
                 columns.Append(strFieldName).Append(",");
             }
@@ -1326,7 +1315,6 @@ namespace Ufida.T.EAP.Dal.Imp
                     string fieldTableName = (string)rowTableMappingTemp.GetValue("mainTable");
                     string fieldTableAlias = getRefTableAlias(tableAlias, fieldTableName, fields, i);
 
-                    string refDispField = (String)fields[i].GetValue("refDispField");
                     //表格做连接方式来实现
                     joinSb.Append("\n left join ").
                         Append(fieldTableName).Append(" ").Append(fieldTableAlias).
