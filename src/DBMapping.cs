@@ -48,14 +48,7 @@ namespace Ufida.T.EAP.Dal
                 objectFields.Clear();
                 objectrelations.Clear();
                 objectTableName.Clear();
-                DBSession session = DBSessionFactory.getDBSession();
-                UFDataTable tab = session.search("select name, mainTable,type,imain,billItem from Sys_Object");
-                UFDataRow[] rows = tab.getRowsArray();
-                for (int i = 0; i < rows.Length; i++)
-                {
-                    // As at load time, names differing only in case keep the last row read.
-                    objectTableName[rows[i].GetValue("name")] = rows[i];
-                }
+                MAPPING.lookUpObjectToTableConfig();
             }
         }
 
