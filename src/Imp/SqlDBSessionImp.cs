@@ -482,23 +482,7 @@ namespace Ufida.T.EAP.Dal.Imp
         {
             try
             {
-                //得到对应Table的映射
-                UFDataRow rowTableMapping = DBMapping.getObjectToTableRow(objectName);
-
-                //单表的独立查询   
-                string tableName = (string)rowTableMapping.GetValue("mainTable");
-                string tableAlias=getTableAlias(tableName);
-
-                //得到Object ==>Fields
-                UFDataTable dtFields = DBMapping.getFields(objectName);
-                UFDataRow[] rowFields = dtFields.getRowsArray();
-                String selectString = getSelectStringWithJoin(tableAlias, rowFields);
-                String joinString = getJoinString(tableAlias, rowFields);
-
-                string sqlString = "select " + selectString + " from " + tableName
-                    + " " + tableAlias +joinString+ " where " + whereSql;
-
-                return innerSearch(sqlString);
+                return innerSearchTree(objectName, whereSql);
             }
             finally
             {
